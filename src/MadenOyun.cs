@@ -4,16 +4,7 @@ using UnityEngine;
 
 namespace MadenKuyusu
 {
-    public enum AletTur { Vurus, Motor }
-
-    public struct AletBilgi
-    {
-        public string ad;
-        public AletTur tur;
-        public float guc;
-        public float erisim;
-        public Color renk;
-    }
+    public enum AletTur { Vurus, Motor, Darbe = Vurus, Isin }
 
     /// Maden oyununun oyun durumu (tek sahne, kalıcı nesne).
     public class MadenOyun : MonoBehaviour
