@@ -535,7 +535,7 @@ namespace MadenKuyusu
                 for (int i = 0; i < imler.Length; i++)
                 {
                     imler[i].color = i == s ? SECILI : DUGME;
-                    imler[i].GetComponentInChildren<Text>().color = i == s ? Color.white : GRI;
+                    imler[i].GetComponentInChildren<Text>(true).color = i == s ? Color.white : GRI;
                 }
             };
             for (int i = 0; i < secenek.Length; i++)
@@ -738,7 +738,7 @@ namespace MadenKuyusu
                 // Preset highlight uses a 0.5 tolerance rather than exact double equality.
                 bool secili = Math.Abs(o.Toplam - deger[i]) < 0.5;
                 hazirDugme[i].color = secili ? SECILI : DUGME;
-                hazirDugme[i].GetComponentInChildren<Text>().color = secili ? Color.white : GRI;
+                hazirDugme[i].GetComponentInChildren<Text>(true).color = secili ? Color.white : GRI;
             }
 
             foreach (var f in secimYenile) f();
