@@ -26,6 +26,8 @@ namespace UnityEngine
 
     public sealed class MeshCollider : Collider
     {
+        // Kenar payı: komşu üçgenlerin ortak kenarına düşen ışın ikisinin arasından kaçmasın.
+        const float KENAR = 1e-5f;
         Mesh mesh;
         Vector3[] ver = new Vector3[0];
         int[] ucgen = new int[0];
@@ -63,10 +65,10 @@ namespace UnityEngine
                 float k = 1f / det;
                 Vector3 s = o - a;
                 float u = Vector3.Dot(s, p) * k;
-                if (u < 0 || u > 1) continue;
+                if (u < -KENAR || u > 1 + KENAR) continue;
                 Vector3 q = Vector3.Cross(s, e1);
                 float v = Vector3.Dot(d, q) * k;
-                if (v < 0 || u + v > 1) continue;
+                if (v < -KENAR || u + v > 1 + KENAR) continue;
                 float t = Vector3.Dot(e2, q) * k;
                 if (t < 0 || t > 1 || t >= enIyi) continue;
                 enIyi = t; bulunan = i;
