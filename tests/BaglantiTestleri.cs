@@ -50,9 +50,12 @@ namespace Testler
             Assert.Equal(4, ilk.texture.width);
             Assert.Equal("Makine coşar · 6 sn", satirlar[0].GetComponentsInChildren<Text>().First(t => t.name == "Y").text);
 
+            var durumlar = new List<string>();
+            B.DurumDegisti += d => durumlar.Add(d.Metin);
             Tikla("Tuval", "Durum");
-            Assert.Equal("Sunucuya bağlanılıyor…", B.SonDurum.Metin);
-            Assert.True(Bekle(() => B.SonDurum.Metin.StartsWith("DEMO")));
+            Assert.True(Bekle(() => durumlar.Count == 2));
+            Assert.Equal("Sunucuya bağlanılıyor…", durumlar[0]);
+            Assert.StartsWith("DEMO", durumlar[1]);
         }
 
         [Fact]

@@ -18,11 +18,19 @@ namespace Testler
         [Fact]
         public void Is01_HazirEkrani_YayinaHazirimKapatirVeTabloyuGosterir()
         {
-            Kur();
+            // Yanıt vermeyen bir sunucu: bağlantı kurulur, bağlantı kesilene dek karar gelmez.
+            var dinle = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            dinle.Start();
+            Kur("http://127.0.0.1:" + ((System.Net.IPEndPoint)dinle.LocalEndpoint).Port);
             Kare();
             Assert.True(EscMenu.Acik);
             Assert.Equal("MADEN KUYUSU", Metin("Hazir_Tuval", "Kart", "Baslik"));
-            Assert.Equal("Bağlanıyor…", Metin("Hazir_Tuval", "Kart", "Durum"));
+            using (var istemci = dinle.AcceptTcpClient())
+            {
+                Kare(10);
+                Assert.Equal("Bağlanıyor…", Metin("Hazir_Tuval", "Kart", "Durum"));
+            }
+            dinle.Stop();
             Assert.True(Bekle(() => Metin("Hazir_Tuval", "Kart", "Durum") == "DEMO · sahte izleyicilerle"));
             Assert.NotNull(Bilesen<InputField>("Hazir_Tuval", "KodAlan"));
             Tikla("Hazir_Tuval", "S_Hediye eylemleri1");
@@ -298,6 +306,8 @@ namespace Testler
             Kur();
             Hazir();
             KuyuDelici.O.enabled = false;
+            MadenOyun.O.TestKazilan(0);
+            Sure(3f);
             Assert.Equal("1.000.000", Metin("Tuval", "Ton"));
             Assert.True(Bilesen<Text>("Tuval", "Demo").enabled);
             Assert.True(Nesne("Tuval", "Cip").activeSelf);
