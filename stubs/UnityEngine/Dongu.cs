@@ -31,7 +31,6 @@ namespace UnityEngine
         public static bool CikisIstendi { get; internal set; }
         /// Yakalanıp günlüğe yazılan hataların sayısı (Unity de hatayı yazıp sürer).
         public static int Hatalar { get; internal set; }
-        public static int Kare => Time.frameCount;
 
         /// Application.Quit gelene kadar kare çalıştırır.
         public static void Calistir()
@@ -345,7 +344,6 @@ namespace UnityEngine
     {
         public static void Log(object m) => Console.WriteLine(m);
         public static void LogWarning(object m) => Console.Error.WriteLine("UYARI: " + m);
-        public static void LogError(object m) => Console.Error.WriteLine("HATA: " + m);
         public static void LogException(Exception e) => Console.Error.WriteLine(e);
     }
 

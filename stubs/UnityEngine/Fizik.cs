@@ -12,10 +12,8 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Vector3 point { get; internal set; }
-        public Vector3 normal { get; internal set; }
         public float distance { get; internal set; }
         public Collider collider { get; internal set; }
-        public Transform transform => collider ? collider.transform : null;
     }
 
     public class Collider : Component
@@ -75,8 +73,7 @@ namespace UnityEngine
             }
             if (bulunan < 0) return false;
             var nokta = m.Nokta(o + d * enIyi);
-            Vector3 n = Vector3.Cross(ver[ucgen[bulunan + 1]] - ver[ucgen[bulunan]], ver[ucgen[bulunan + 2]] - ver[ucgen[bulunan]]);
-            h = new RaycastHit { point = nokta, distance = Vector3.Distance(bas, nokta), collider = this, normal = m.Yon(n).normalized };
+            h = new RaycastHit { point = nokta, distance = Vector3.Distance(bas, nokta), collider = this };
             return true;
         }
 
@@ -98,18 +95,14 @@ namespace UnityEngine
         }
     }
 
-    [Flags] public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
-
     /// Konumu ayak ucudur. Aşağı harekette ayağın biraz üstünden aşağı ışın atar; bir çarpıştırıcıya
     /// değerse orada durur ve isGrounded olur.
     public sealed class CharacterController : Collider
     {
         const float BASAMAK = 0.5f;
         public bool isGrounded { get; private set; }
-        public float height { get; set; } = 2f;
-        public float radius { get; set; } = 0.5f;
 
-        public CollisionFlags Move(Vector3 hareket)
+        public void Move(Vector3 hareket)
         {
             var t = transform;
             Vector3 p = t.position + hareket;
@@ -121,7 +114,6 @@ namespace UnityEngine
                 isGrounded = true;
             }
             t.position = p;
-            return isGrounded ? CollisionFlags.Below : CollisionFlags.None;
         }
     }
 

@@ -33,9 +33,7 @@ namespace UnityEngine
         public Vector3[] vertices { get => (Vector3[])ver.Clone(); set { ver = (Vector3[])value.Clone(); RecalculateBounds(); } }
         public Vector2[] uv { get => (Vector2[])uvs.Clone(); set => uvs = (Vector2[])value.Clone(); }
         public int[] triangles { get => (int[])ucgen.Clone(); set { ucgen = (int[])value.Clone(); RecalculateBounds(); } }
-        public Vector3[] normals => (Vector3[])nor.Clone();
         public Bounds bounds { get; set; }
-        public int vertexCount => ver.Length;
         internal Vector3[] Koseler => ver;
         internal int[] Ucgenler => ucgen;
 
@@ -87,9 +85,8 @@ namespace UnityEngine
     public class Material : Object
     {
         Dictionary<int, Vector2> kayma = new Dictionary<int, Vector2>();
-        public Shader shader { get; set; }
-        public Material(Shader s) { shader = s; name = s ? s.name : ""; }
-        public Material(Material m) { shader = m.shader; name = m.name; kayma = new Dictionary<int, Vector2>(m.kayma); }
+        public Material(Shader s) { name = s ? s.name : ""; }
+        public Material(Material m) { name = m.name; kayma = new Dictionary<int, Vector2>(m.kayma); }
         public void SetTextureOffset(int ad, Vector2 d) => kayma[ad] = d;
         public Vector2 GetTextureOffset(int ad) => kayma.TryGetValue(ad, out var d) ? d : Vector2.zero;
         internal override Object Kopya() => new Material(this);
@@ -157,7 +154,6 @@ namespace UnityEngine
         Vector3[] noktalar = new Vector3[0];
         public int positionCount { get => noktalar.Length; set => Array.Resize(ref noktalar, Math.Max(0, value)); }
         public void SetPosition(int i, Vector3 p) => noktalar[i] = p;
-        public Vector3 GetPosition(int i) => noktalar[i];
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
         public float widthMultiplier { get; set; } = 1f;
@@ -252,8 +248,6 @@ namespace UnityEngine
         {
             if (x >= 0 && y >= 0 && x < width && y < height) piksel[y * width + x] = c;
         }
-        public Color GetPixel(int x, int y) =>
-            piksel[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
         public void Apply() { }
 
         internal void Doldur(Color32 c) => Array.Fill(piksel, c);
@@ -340,7 +334,6 @@ namespace UnityEngine
         public WrapMode wrapMode { get; set; }
         public void AddClip(AnimationClip c, string ad) => durum[ad] = new AnimationState { name = ad, clip = c };
         public AnimationState this[string ad] => durum.TryGetValue(ad, out var d) ? d : null;
-        public bool isPlaying { get { foreach (var d in durum.Values) if (d.oynuyor) return true; return false; } }
         public bool Play(string ad)
         {
             if (!durum.TryGetValue(ad, out var d)) return false;

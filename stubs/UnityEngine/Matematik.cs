@@ -347,9 +347,8 @@ namespace UnityEngine
 
     public static class Random
     {
-        static System.Random r = new System.Random();
+        static readonly System.Random r = new System.Random();
 
-        public static void InitState(int tohum) { r = new System.Random(tohum); }
         public static float value => (float)r.NextDouble();
         public static float Range(float en, float ust) => en + (float)r.NextDouble() * (ust - en);
         public static int Range(int en, int ust) => en >= ust ? en : r.Next(en, ust);
@@ -385,7 +384,6 @@ namespace UnityEngine
 
         public static Color white => new Color(1, 1, 1, 1);
         public static Color black => new Color(0, 0, 0, 1);
-        public static Color clear => new Color(0, 0, 0, 0);
 
         public static Color Lerp(Color x, Color y, float t)
         {

@@ -14,7 +14,6 @@ namespace UnityEngine
     {
         public float t0, v0, t1, v1;
         public static AnimationCurve Linear(float t0, float v0, float t1, float v1) => new AnimationCurve { t0 = t0, v0 = v0, t1 = t1, v1 = v1 };
-        public float Evaluate(float t) => t1 == t0 ? v0 : Mathf.Lerp(v0, v1, (t - t0) / (t1 - t0));
     }
 
     public struct GradientColorKey

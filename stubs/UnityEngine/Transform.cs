@@ -1,14 +1,13 @@
 // Unity API'sinin yerine geçen düz kütüphane (stand-in): Transform ve RectTransform. Ebeveyn/çocuk
 // hiyerarşisi, yerel ve dünya konumu, dönüş, ölçek ve dönüşümler gerçekten hesaplanır; RectTransform
 // değerleri tutar, yerleşim (layout) hesabı yapmaz.
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public enum Space { World, Self }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Vector3 lp;
         internal Quaternion lr = Quaternion.identity;
@@ -43,9 +42,7 @@ namespace UnityEngine
 
         public Vector3 TransformPoint(Vector3 p) => Dunya.Nokta(p);
         public Vector3 InverseTransformPoint(Vector3 p) => Dunya.Ters().Nokta(p);
-        public Vector3 TransformVector(Vector3 v) => Dunya.Yon(v);
         public Vector3 InverseTransformVector(Vector3 v) => Dunya.Ters().Yon(v);
-        public Vector3 TransformDirection(Vector3 v) => rotation * v;
         public Vector3 InverseTransformDirection(Vector3 v) => Quaternion.Inverse(rotation) * v;
 
         public void Rotate(Vector3 euler, Space uzay = Space.Self)
@@ -86,11 +83,7 @@ namespace UnityEngine
             if (this is RectTransform r && k is RectTransform kr) r.KopyalaRect(kr);
         }
 
-        public int childCount => cocuklar.Count;
-        public Transform GetChild(int i) => cocuklar[i];
         public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public int GetSiblingIndex() => ust == null ? 0 : ust.cocuklar.IndexOf(this);
         public void SetSiblingIndex(int i)
         {
             if (ust == null) return;
@@ -111,8 +104,6 @@ namespace UnityEngine
             }
             return t;
         }
-
-        public IEnumerator GetEnumerator() => new List<Transform>(cocuklar).GetEnumerator();
     }
 
     public sealed class RectTransform : Transform

@@ -42,8 +42,8 @@ namespace UnityEngine.EventSystems
     public class EventSystem : UIBehaviour
     {
         public static EventSystem current { get; set; }
-        public GameObject currentSelectedGameObject { get; private set; }
-        public void SetSelectedGameObject(GameObject g) => currentSelectedGameObject = g;
+        GameObject secili;
+        public void SetSelectedGameObject(GameObject g) => secili = g;
         protected override void OnEnable() { current = this; }
         protected override void OnDisable() { if (current == this) current = null; }
     }
@@ -245,19 +245,17 @@ namespace UnityEngine.UI
 
     public struct ColorBlock
     {
-        public Color normalColor, highlightedColor, pressedColor, selectedColor, disabledColor;
-        public float colorMultiplier, fadeDuration;
+        public Color normalColor, highlightedColor, pressedColor;
+        public float colorMultiplier;
     }
 
     [RequireComponent(typeof(RectTransform))]
     public class Selectable : UIBehaviour
     {
         public Graphic targetGraphic { get; set; }
-        public bool interactable { get; set; } = true;
         public ColorBlock colors { get; set; } = new ColorBlock
         {
-            normalColor = Color.white, highlightedColor = new Color(0.96f, 0.96f, 0.96f), pressedColor = new Color(0.78f, 0.78f, 0.78f),
-            selectedColor = new Color(0.96f, 0.96f, 0.96f), disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f), colorMultiplier = 1f, fadeDuration = 0.1f
+            normalColor = Color.white, highlightedColor = new Color(0.96f, 0.96f, 0.96f), pressedColor = new Color(0.78f, 0.78f, 0.78f), colorMultiplier = 1f
         };
     }
 
