@@ -54,6 +54,8 @@ namespace Testler
             Bas(Keyboard.current.escapeKey);
             Assert.True(EscMenu.Acik);
             Assert.True(Nesne("EscMenu_Tuval").activeSelf);
+            Assert.Equal(CursorLockMode.None, Cursor.lockState);
+            Assert.Equal(0, Dongu.Hatalar);
             Assert.Equal("KUYU 1", Metin("EscMenu_Tuval", "Kart", "Durum"));
 
             var cubuklar = Nesne("EscMenu_Tuval").GetComponentsInChildren<Slider>(true);
