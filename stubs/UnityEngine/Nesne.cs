@@ -279,7 +279,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool pasifDahil) => go.GetComponentsInChildren<T>(pasifDahil);
 
-        internal override Object Kopya() => base.Kopya();
         /// Bileşen bir nesneye eklenince (Awake'ten önce).
         internal virtual void Eklendi() { }
         /// Kopyanın kendine ait kalması gereken durumunu yeniler.
@@ -325,7 +324,6 @@ namespace UnityEngine
         internal Action awake, start, update, lateUpdate, onEnable, onDisable, onDestroy;
 
         public Coroutine StartCoroutine(IEnumerator e) => Dongu.Baslat(this, e);
-        public void StopAllCoroutines() => Dongu.Durdur(this);
 
         internal override void Kopyalandi()
         {
