@@ -60,9 +60,11 @@ namespace ObneRex
             DurumDegisti?.Invoke(SonDurum);
         }
 
+        string Adres(string yol) => sunucu.TrimEnd('/') + yol;
+
         async Task<Dictionary<string, object>> Iste(HttpMethod yontem, string yol, string kod)
         {
-            var r = new HttpRequestMessage(yontem, sunucu.TrimEnd('/') + yol);
+            var r = new HttpRequestMessage(yontem, Adres(yol));
             if (kod != null)
                 r.Content = new StringContent(JsonSerializer.Serialize(new Dictionary<string, string> { { "kod", kod } }), Encoding.UTF8, "application/json");
             using var y = await http.SendAsync(r);
@@ -105,7 +107,7 @@ namespace ObneRex
 
         void CanliAc()
         {
-            _ = Istemci.Baglan(http, sunucu.TrimEnd('/') + "/api/canli?kod=" + Uri.EscapeDataString(Kod ?? ""));
+            _ = Istemci.Baglan(http, Adres("/api/canli?kod=" + Uri.EscapeDataString(Kod ?? "")));
         }
 
         /// Yayın başladı: lisans varsa canlı akış açılır.

@@ -28,6 +28,7 @@ namespace UnityEngine.InputSystem.Controls
         /// Farenin bu kareden sonraki hareketine ekler.
         public void MoveBy(Vector2 d) => birikim += d;
         internal void KareBasi() { deger = birikim; birikim = Vector2.zero; }
+        internal void Sifirla() { deger = birikim = Vector2.zero; }
     }
 }
 
@@ -45,7 +46,7 @@ namespace UnityEngine.InputSystem
         {
             foreach (var t in Keyboard.current.tuslar) t.Sifirla();
             Mouse.current.leftButton.Sifirla();
-            Mouse.current.delta.KareBasi(); Mouse.current.delta.KareBasi();
+            Mouse.current.delta.Sifirla();
         }
     }
 

@@ -26,7 +26,7 @@ namespace UnityEngine
 
     public sealed class Mesh : Object
     {
-        Vector3[] ver = new Vector3[0], nor = new Vector3[0];
+        Vector3[] ver = new Vector3[0];
         Vector2[] uvs = new Vector2[0];
         int[] ucgen = new int[0];
 
@@ -47,23 +47,13 @@ namespace UnityEngine
             bounds = b;
         }
 
-        public void RecalculateNormals()
-        {
-            var n = new Vector3[ver.Length];
-            for (int i = 0; i + 2 < ucgen.Length; i += 3)
-            {
-                int a = ucgen[i], b = ucgen[i + 1], c = ucgen[i + 2];
-                var y = Vector3.Cross(ver[b] - ver[a], ver[c] - ver[a]);
-                n[a] += y; n[b] += y; n[c] += y;
-            }
-            for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-            nor = n;
-        }
+        /// Normaller yalnız çizimde kullanılır; çizim olmadığından hesaplanmaz.
+        public void RecalculateNormals() { }
 
         internal override Object Kopya()
         {
             var k = (Mesh)base.Kopya();
-            k.ver = (Vector3[])ver.Clone(); k.nor = (Vector3[])nor.Clone(); k.uvs = (Vector2[])uvs.Clone(); k.ucgen = (int[])ucgen.Clone();
+            k.ver = (Vector3[])ver.Clone(); k.uvs = (Vector2[])uvs.Clone(); k.ucgen = (int[])ucgen.Clone();
             return k;
         }
     }
@@ -74,11 +64,8 @@ namespace UnityEngine
         public static Shader Find(string ad) => new Shader { name = ad };
         public static int PropertyToID(string ad)
         {
-            lock (kimlik)
-            {
-                if (!kimlik.TryGetValue(ad, out int i)) kimlik[ad] = i = kimlik.Count + 1;
-                return i;
-            }
+            if (!kimlik.TryGetValue(ad, out int i)) kimlik[ad] = i = kimlik.Count + 1;
+            return i;
         }
     }
 

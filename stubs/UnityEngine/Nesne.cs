@@ -338,16 +338,15 @@ namespace UnityEngine
         internal void Bagla()
         {
             MethodInfo[] m;
-            lock (mesajlar)
-                if (!mesajlar.TryGetValue(GetType(), out m))
-                {
-                    m = new MethodInfo[AD.Length];
-                    for (int i = 0; i < AD.Length; i++)
-                        for (var t = GetType(); t != null && t != typeof(MonoBehaviour) && m[i] == null; t = t.BaseType)
-                            m[i] = t.GetMethod(AD[i], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly,
-                                null, Type.EmptyTypes, null);
-                    mesajlar[GetType()] = m;
-                }
+            if (!mesajlar.TryGetValue(GetType(), out m))
+            {
+                m = new MethodInfo[AD.Length];
+                for (int i = 0; i < AD.Length; i++)
+                    for (var t = GetType(); t != null && t != typeof(MonoBehaviour) && m[i] == null; t = t.BaseType)
+                        m[i] = t.GetMethod(AD[i], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly,
+                            null, Type.EmptyTypes, null);
+                mesajlar[GetType()] = m;
+            }
             Action D(MethodInfo mi) => mi == null || mi.ReturnType != typeof(void) ? null : (Action)mi.CreateDelegate(typeof(Action), this);
             awake = D(m[0]); start = D(m[1]); update = D(m[2]); lateUpdate = D(m[3]);
             onEnable = D(m[4]); onDisable = D(m[5]); onDestroy = D(m[6]);

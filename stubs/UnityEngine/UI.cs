@@ -101,19 +101,19 @@ namespace UnityEngine.UI
         public RectTransform rectTransform => (RectTransform)transform;
         public CanvasRenderer canvasRenderer => GetComponent<CanvasRenderer>();
 
-        public virtual void SetVerticesDirty() { lock (kirli) kirli.Add(this); }
+        public virtual void SetVerticesDirty() => kirli.Add(this);
         protected override void OnEnable() => SetVerticesDirty();
 
         /// Kare sonunda kirli grafiklerin dörtgenini kurar, efektleri uygular ve CanvasRenderer'a yazar.
         internal static void Yenile()
         {
-            Graphic[] l;
-            lock (kirli) { l = new Graphic[kirli.Count]; kirli.CopyTo(l); }
+            var l = new Graphic[kirli.Count];
+            kirli.CopyTo(l);
             foreach (var g in l)
             {
-                if (g.yokEdildi) { lock (kirli) kirli.Remove(g); continue; }
+                if (g.yokEdildi) { kirli.Remove(g); continue; }
                 if (!g.IsActive()) continue;
-                lock (kirli) kirli.Remove(g);
+                kirli.Remove(g);
                 try { g.Kur(); } catch (Exception e) { Dongu.Hata(e); }
             }
         }
