@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace MadenKuyusu
 {
-    public enum AletTur { Vurus, Motor, Darbe = Vurus, Isin }
+    public enum AletTur { Vurus, Motor, Darbe = Vurus, Isin = 2 }
 
     /// Maden oyununun oyun durumu (tek sahne, kalıcı nesne).
     public class MadenOyun : MonoBehaviour

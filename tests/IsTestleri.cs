@@ -179,6 +179,23 @@ namespace Testler
             Assert.Equal(0, Say("Alet_0(Clone)"));
             Assert.Equal("ALET GELİŞTİ", Metin("Tuval", "Afis", "Ust"));
             Assert.Equal("BUHARLI DELİCİ", Metin("Tuval", "Afis", "Alt"));
+
+            // Motorlu alet kazarken ışın çizmez, vuruş ışığı motorun gücünde (1.6 ±%20) kalır.
+            KuyuDelici.O.enabled = false;
+            Object.FindFirstObjectByType<OyuncuKontrol>().Isinla(new Vector3(0, 0.2f, -7), 0, 38);
+            Sure(0.5f);
+            var isik = Bilesen<Light>("VurusIsigi");
+            float enParlak = 0;
+            Mouse.current.leftButton.Press();
+            for (int i = 0; i < 90; i++)
+            {
+                Kare();
+                Assert.False(Bilesen<LineRenderer>("Isin").enabled);
+                enParlak = Mathf.Max(enParlak, isik.intensity);
+            }
+            Mouse.current.leftButton.Release();
+            Assert.InRange(enParlak, 1.2f, 1.92f);
+
             Olaylar.O.Uygula(Hediye("AletAlcalt"));
             Kare();
             Assert.Equal(0, MadenOyun.O.AletSeviye);
