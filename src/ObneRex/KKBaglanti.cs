@@ -64,6 +64,8 @@ namespace ObneRex
 
         async Task<Dictionary<string, object>> Iste(HttpMethod yontem, string yol, string kod)
         {
+            // Yanıt, Unity'deki gibi sahnenin Start'larından sonra işlenir: Start'ta abone olan herkes duyar.
+            await Task.Yield();
             var r = new HttpRequestMessage(yontem, Adres(yol));
             if (kod != null)
                 r.Content = new StringContent(JsonSerializer.Serialize(new Dictionary<string, string> { { "kod", kod } }), Encoding.UTF8, "application/json");
