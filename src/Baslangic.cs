@@ -90,6 +90,13 @@ namespace MadenKuyusu
                     l.range = 12f;
                     isiklar[j] = l;
                 }
+                // Katmanın kuyu duvarı: tepesinden bir sonrakinin tepesine (ilki zeminden, sonuncusu dibe).
+                var duvar = new GameObject("Duvar_" + i);
+                duvar.transform.SetParent(kok.transform, false);
+                var silindir = Silindir(MadenOyun.KUYU_R, i == 0 ? 0f : tepeler[i], i + 1 < adlar.Length ? tepeler[i + 1] : -MadenOyun.KUYU_DERIN, 48);
+                duvar.AddComponent<MeshFilter>().sharedMesh = silindir;
+                duvar.AddComponent<MeshRenderer>().sharedMaterial = malz;
+                duvar.AddComponent<MeshCollider>().sharedMesh = silindir;
                 katman.katmanlar[i] = new KatmanAcici.Katman { ad = adlar[i], kok = kok, tepe = tepeler[i], isiklar = isiklar, guc = new[] { 3f, 3f } };
             }
             // İlk katmanın mağarasında kristaller, dördüncü katmanda K4 cevherleri.
@@ -321,6 +328,25 @@ namespace MadenKuyusu
                 Ucgen(v, u, a, b + 1, b);
             }
             return YeniMesh("Halka", v, u);
+        }
+
+        /// Ön yüzü içe bakan silindir: kuyunun duvarı.
+        static Mesh Silindir(float r, float ust, float alt, int dilim)
+        {
+            var v = new List<Vector3>();
+            var u = new List<int>();
+            for (int d = 0; d < dilim; d++)
+            {
+                float a = d * Mathf.PI * 2 / dilim;
+                v.Add(new Vector3(Mathf.Cos(a) * r, ust, Mathf.Sin(a) * r));
+                v.Add(new Vector3(Mathf.Cos(a) * r, alt, Mathf.Sin(a) * r));
+            }
+            for (int d = 0; d < dilim; d++)
+            {
+                int a = d * 2, b = (d + 1) % dilim * 2;
+                u.AddRange(new[] { a, a + 1, b, b, a + 1, b + 1 });
+            }
+            return YeniMesh("Silindir", v, u);
         }
 
         // Üçgeni ön yüzü yukarı bakacak sırayla ekler.

@@ -138,6 +138,21 @@ namespace Testler
             Assert.InRange(enYuksek - y0, 0.5f, 0.9f);
             Sure(1f);
             Assert.Equal(y0, o.transform.position.y, 2);
+
+            // Derinde duvara doğru itilen oyuncu kuyunun içinde, dolgunun üstünde kalır.
+            KuyuDelici.O.enabled = false;
+            MadenOyun.O.TestKazilan(MadenOyun.O.Toplam * 0.2);
+            Sure(3f);
+            var dolgu = Object.FindFirstObjectByType<DolguHareket>();
+            o.Isinla(new Vector3(0, dolgu.Y + 0.5f, 4.5f), 0);
+            o.It(Vector3.forward * 11f + Vector3.up * 4.5f);
+            float enUzak = 0;
+            for (int i = 0; i < 90; i++) { Kare(); enUzak = Mathf.Max(enUzak, new Vector2(o.transform.position.x, o.transform.position.z).magnitude); }
+            Assert.InRange(enUzak, 5.5f, 6.1f);
+            var p = o.transform.position;
+            Assert.True(o.GetComponent<CharacterController>().isGrounded);
+            Assert.True(Physics.Raycast(p + Vector3.up, Vector3.down, out RaycastHit zemin, 1.1f));
+            Assert.Equal("KuyuDolgu", zemin.collider.name);
         }
 
         [Fact]

@@ -1,7 +1,8 @@
 // Unity API'sinin yerine geçen düz kütüphane (stand-in): ışın sorguları ve karakter denetleyicisi.
 // Raycast ve RaycastAll etkin MeshCollider'ların üçgenlerine çarpar (katman maskesiyle); CharacterController
-// nesneyi taşır (konumu ayak ucudur) ve aşağı doğru harekette bir çarpıştırıcının üstünde durur. Katı cisim
-// fiziği, tetikler, yan çarpışmalar ve kapsül sorguları yoktur.
+// nesneyi taşır (konumu ayak ucudur), aşağı doğru harekette bir çarpıştırıcının üstünde durur ve yana
+// harekette basamaktan yüksek bir çarpıştırıcıya yarıçapı (Unity'nin varsayılanı 0.5) kadar yaklaşıp durur.
+// Katı cisim fiziği, tetikler ve kapsül sorguları yoktur.
 using System;
 using System.Collections.Generic;
 
@@ -13,6 +14,7 @@ namespace UnityEngine
     {
         public Vector3 point { get; internal set; }
         public float distance { get; internal set; }
+        internal Vector3 normal { get; set; }
         public Collider collider { get; internal set; }
     }
 
@@ -73,7 +75,9 @@ namespace UnityEngine
             }
             if (bulunan < 0) return false;
             var nokta = m.Nokta(o + d * enIyi);
-            h = new RaycastHit { point = nokta, distance = Vector3.Distance(bas, nokta), collider = this };
+            Vector3 na = m.Nokta(ver[ucgen[bulunan]]);
+            var normal = Vector3.Cross(m.Nokta(ver[ucgen[bulunan + 1]]) - na, m.Nokta(ver[ucgen[bulunan + 2]]) - na).normalized;
+            h = new RaycastHit { point = nokta, distance = Vector3.Distance(bas, nokta), collider = this, normal = normal };
             return true;
         }
 
@@ -95,11 +99,14 @@ namespace UnityEngine
         }
     }
 
-    /// Konumu ayak ucudur. Aşağı harekette ayağın biraz üstünden aşağı ışın atar; bir çarpıştırıcıya
-    /// değerse orada durur ve isGrounded olur.
+    /// Konumu ayak ucudur. Yana harekette basamak yüksekliğinden ileri ışın atar; bir çarpıştırıcıya
+    /// değerse yüzeyinden yarıçap kadar geride durur. Aşağı harekette ayağın biraz üstünden aşağı ışın
+    /// atar; bir çarpıştırıcıya değerse orada durur ve isGrounded olur.
     public sealed class CharacterController : Collider
     {
         const float BASAMAK = 0.5f;
+        // Unity'nin varsayılan yarıçapı; oyun başkasını vermiyor.
+        const float YARICAP = 0.5f;
         public bool isGrounded { get; private set; }
 
         public void Move(Vector3 hareket)
@@ -107,6 +114,14 @@ namespace UnityEngine
             var t = transform;
             Vector3 p = t.position + hareket;
             isGrounded = false;
+            var yatay = new Vector3(hareket.x, 0, hareket.z);
+            if (yatay.sqrMagnitude > 1e-10f && Physics.Raycast(t.position + Vector3.up * BASAMAK, yatay, out var d,
+                    yatay.magnitude + YARICAP, Physics.DefaultRaycastLayers, QueryTriggerInteraction.Ignore))
+            {
+                var n = new Vector3(d.normal.x, 0, d.normal.z).normalized;
+                float pay = YARICAP - Vector3.Dot(p - d.point, n);
+                if (pay > 0) p += n * pay;
+            }
             if (hareket.y <= 0 && Physics.Raycast(new Vector3(p.x, t.position.y + BASAMAK, p.z), Vector3.down, out var h,
                     BASAMAK - hareket.y + 0.01f, Physics.DefaultRaycastLayers, QueryTriggerInteraction.Ignore))
             {
