@@ -55,16 +55,23 @@ namespace Testler
         }
 
         /// Koşul tutana dek (gerçek zamanla en çok sn saniye) kare çalıştırır; ağ yanıtları için.
+        /// Ağ gerçek zamanla yanıt verir: beklerken kareler de gerçek zamanla akar (vSync), yoksa oyun
+        /// zamanı öne geçer ve 8 sn'lik tablo gibi süreli nesneler yanıt gelmeden silinir.
         public static bool Bekle(Func<bool> kosul, float sn = 10)
         {
             var s = Stopwatch.StartNew();
-            while (!kosul())
+            int vSync = QualitySettings.vSyncCount;
+            QualitySettings.vSyncCount = 1;
+            try
             {
-                if (s.Elapsed.TotalSeconds > sn) return false;
-                Dongu.KareCalistir();
-                Thread.Sleep(1);
+                while (!kosul())
+                {
+                    if (s.Elapsed.TotalSeconds > sn) return false;
+                    Dongu.KareCalistir();
+                }
+                return true;
             }
-            return true;
+            finally { QualitySettings.vSyncCount = vSync; }
         }
 
         /// Bağlantının kararını bekler, YAYINA HAZIRIM'a basar; sessizken demo izleyiciler susar.
