@@ -93,7 +93,7 @@ namespace MadenKuyusu
                 // Katmanın kuyu duvarı: tepesinden bir sonrakinin tepesine (ilki zeminden, sonuncusu dibe).
                 var duvar = new GameObject("Duvar_" + i);
                 duvar.transform.SetParent(kok.transform, false);
-                var silindir = Silindir(MadenOyun.KUYU_R, i == 0 ? 0f : tepeler[i], i + 1 < adlar.Length ? tepeler[i + 1] : -MadenOyun.KUYU_DERIN, 48);
+                var silindir = Halka(MadenOyun.KUYU_R, MadenOyun.KUYU_R, 48, i == 0 ? 0f : tepeler[i], i + 1 < adlar.Length ? tepeler[i + 1] : -MadenOyun.KUYU_DERIN);
                 duvar.AddComponent<MeshFilter>().sharedMesh = silindir;
                 duvar.AddComponent<MeshRenderer>().sharedMaterial = malz;
                 duvar.AddComponent<MeshCollider>().sharedMesh = silindir;
@@ -310,16 +310,17 @@ namespace MadenKuyusu
             return YeniMesh("Disk", v, u);
         }
 
-        /// Kuyunun ağzını çevreleyen yukarı bakan düz halka.
-        static Mesh Halka(float ic, float dis, int dilim)
+        /// Kuyunun ağzını çevreleyen yukarı bakan düz halka. İç kenar icY'de, dış kenar disY'de durur;
+        /// iki yarıçap eşitse ön yüzü içe bakan bir silindirdir (kuyunun duvarı).
+        static Mesh Halka(float ic, float dis, int dilim, float icY = 0, float disY = 0)
         {
             var v = new List<Vector3>();
             var u = new List<int>();
             for (int d = 0; d < dilim; d++)
             {
                 float a = d * Mathf.PI * 2 / dilim;
-                v.Add(new Vector3(Mathf.Cos(a) * ic, 0, Mathf.Sin(a) * ic));
-                v.Add(new Vector3(Mathf.Cos(a) * dis, 0, Mathf.Sin(a) * dis));
+                v.Add(new Vector3(Mathf.Cos(a) * ic, icY, Mathf.Sin(a) * ic));
+                v.Add(new Vector3(Mathf.Cos(a) * dis, disY, Mathf.Sin(a) * dis));
             }
             for (int d = 0; d < dilim; d++)
             {
@@ -328,25 +329,6 @@ namespace MadenKuyusu
                 Ucgen(v, u, a, b + 1, b);
             }
             return YeniMesh("Halka", v, u);
-        }
-
-        /// Ön yüzü içe bakan silindir: kuyunun duvarı.
-        static Mesh Silindir(float r, float ust, float alt, int dilim)
-        {
-            var v = new List<Vector3>();
-            var u = new List<int>();
-            for (int d = 0; d < dilim; d++)
-            {
-                float a = d * Mathf.PI * 2 / dilim;
-                v.Add(new Vector3(Mathf.Cos(a) * r, ust, Mathf.Sin(a) * r));
-                v.Add(new Vector3(Mathf.Cos(a) * r, alt, Mathf.Sin(a) * r));
-            }
-            for (int d = 0; d < dilim; d++)
-            {
-                int a = d * 2, b = (d + 1) % dilim * 2;
-                u.AddRange(new[] { a, a + 1, b, b, a + 1, b + 1 });
-            }
-            return YeniMesh("Silindir", v, u);
         }
 
         // Üçgeni ön yüzü yukarı bakacak sırayla ekler.
