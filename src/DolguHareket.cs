@@ -85,8 +85,8 @@ namespace MadenKuyusu
                 float g = 1f - d2 / r2;
                 g *= g;
                 // Depth is capped by distance from the hit: with default values the cap is 1.3 at
-                // the centre and 0.455 at the rim.
-                cukur[i] = Mathf.Min(cukurMaks * Mathf.Lerp(0.35f, 1f, g), cukur[i] + derin * g);
+                // the centre and 0.455 at the rim. A deeper dent already there is kept.
+                cukur[i] = Mathf.Max(cukur[i], Mathf.Min(cukurMaks * Mathf.Lerp(0.35f, 1f, g), cukur[i] + derin * g));
             }
             kirli = true;
 

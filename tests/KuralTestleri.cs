@@ -271,6 +271,15 @@ namespace Testler
             Sure(63f);
             Assert.True(kaya.gameObject.activeSelf);
             Assert.Equal(olcek, kaya.localScale);
+
+            // Derin çukurun kenarına düşen yeni kazı çukuru sığlaştırmaz.
+            var q = new Vector3(0, 0, 3);
+            d.Cukurlas(q, 1.2f);
+            Sure(0.3f);
+            float derin = Eylemler.O.Zemin(q);
+            d.Cukurlas(q + new Vector3(1.4f, 0, 0), 0.05f);
+            Sure(0.3f);
+            Assert.InRange(Eylemler.O.Zemin(q) - derin, 0f, 0.05f);
         }
     }
 }
