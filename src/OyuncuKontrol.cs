@@ -186,8 +186,8 @@ namespace MadenKuyusu
                 tirmaniyor = false;
                 // Holding a small downward speed while grounded keeps each Move pushing into the
                 // floor. CharacterController only reports isGrounded after such a downward
-                // contact.
-                if (cc.isGrounded) { dikeyHiz = -2f; if (zipla) dikeyHiz = ziplama; }
+                // contact. An upward push from It is kept.
+                if (cc.isGrounded) { dikeyHiz = Mathf.Max(dikeyHiz, -2f); if (zipla) dikeyHiz = ziplama; }
                 dikeyHiz -= yercekimi * Time.deltaTime;
                 // The push field is added on top of walking and then decays at 14 units/s, so a
                 // push of 7 is gone after 0.5 s.

@@ -139,6 +139,13 @@ namespace Testler
             Sure(1f);
             Assert.Equal(y0, o.transform.position.y, 2);
 
+            // Yerde dururken yukarı itilen oyuncu havalanır.
+            o.It(Vector3.up * 4.5f);
+            enYuksek = y0;
+            for (int i = 0; i < 20; i++) { Kare(); enYuksek = Mathf.Max(enYuksek, o.transform.position.y); }
+            Assert.InRange(enYuksek - y0, 0.3f, 0.6f);
+            Sure(1f);
+
             // Derinde duvara doğru itilen oyuncu kuyunun içinde, dolgunun üstünde kalır.
             KuyuDelici.O.enabled = false;
             MadenOyun.O.TestKazilan(MadenOyun.O.Toplam * 0.2);
