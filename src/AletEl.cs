@@ -138,6 +138,7 @@ namespace MadenKuyusu
             // The game object may already be destroyed at shutdown, and Unity's bool check catches
             // that.
             if (MadenOyun.O) MadenOyun.O.AletDegisti -= AletDegisti;
+            if (dolgu) dolgu.KayaKirildi -= KayaKirildi;
         }
 
         // Alet değişince yeniden kurulur; yükselişte ve düşüşte farklı efekt ve ses.
