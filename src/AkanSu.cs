@@ -14,11 +14,12 @@ namespace MadenKuyusu
         public float uOlcek = 0.9f;
         public float vOlcek = 0.16f;
         private Material m;
+        private Mesh kopya;
 
         void Start()
         {
             MeshFilter mf = GetComponent<MeshFilter>();
-            Mesh kopya = Instantiate(mf.sharedMesh);
+            kopya = Instantiate(mf.sharedMesh);
             var ver = kopya.vertices;
             var uv = new Vector2[ver.Length];
             for (int i = 0; i < ver.Length; i++)
@@ -33,6 +34,13 @@ namespace MadenKuyusu
             kopya.uv = uv;
             mf.sharedMesh = kopya;
             m = GetComponent<MeshRenderer>().material;
+        }
+
+        // Kopya mesh ve malzeme nesneyle birlikte gider.
+        void OnDestroy()
+        {
+            if (kopya) Destroy(kopya);
+            if (m) Destroy(m);
         }
 
         private static readonly int BaseMap = Shader.PropertyToID("_BaseMap");
