@@ -21,7 +21,7 @@ namespace MadenKuyusu
         /// </summary>
         private const int SEG = 26;
         static readonly Color PEMBE = EscMenu.PEMBE, MAVI = EscMenu.MAVI;
-        static readonly Color ALTIN = new Color(0.45f, 0.9f, 1f), KREM = new Color(1f, 0.97f, 1f), GRI = new Color(0.80f, 0.76f, 0.88f);
+        static readonly Color ACIK_MAVI = new Color(0.45f, 0.9f, 1f), KREM = new Color(1f, 0.97f, 1f), GRI = new Color(0.80f, 0.76f, 0.88f);
         static readonly Color KUTU = new Color(0.075f, 0.045f, 0.095f, 0.84f);
         static readonly Color YOL = new Color(0.17f, 0.11f, 0.22f, 0.95f);
         static readonly CultureInfo TR = CultureInfo.GetCultureInfo("tr-TR");
@@ -117,9 +117,9 @@ namespace MadenKuyusu
             bosaldiDolgu = Kutu(yol, "Dolgu", new Vector2(0, .5f), Vector2.zero, new Vector2(640, 16), Color.white);
             // Clamp stops the ends of the pink-to-blue gradient from bleeding into each other. The
             // gradient stretches over the fill's current width.
-            var yeniM = new Texture2D(256, 1, TextureFormat.RGBA32, false); yeniM.wrapMode = TextureWrapMode.Clamp;
-            { Texture2D g = yeniM; for (int i = 0; i < 256; i++) g.SetPixel(i, 0, Color.Lerp(EscMenu.PEMBE, EscMenu.MAVI, i / 255f)); g.Apply(); }
-            bosaldiDolgu.GetComponent<Image>().sprite = Sprite.Create(yeniM, new Rect(0, 0, 256, 1), new Vector2(.5f, .5f));
+            var gecis = new Texture2D(256, 1, TextureFormat.RGBA32, false); gecis.wrapMode = TextureWrapMode.Clamp;
+            for (int i = 0; i < 256; i++) gecis.SetPixel(i, 0, Color.Lerp(PEMBE, MAVI, i / 255f)); gecis.Apply();
+            bosaldiDolgu.GetComponent<Image>().sprite = Sprite.Create(gecis, new Rect(0, 0, 256, 1), new Vector2(.5f, .5f));
             bosaldi.gameObject.SetActive(false);
             katman = FindFirstObjectByType<KatmanAcici>();
 
@@ -140,7 +140,7 @@ namespace MadenKuyusu
             if (KuyuDelici.O) KuyuDelici.O.AsamaDegisti += a => Afis("KUYU DELİCİ BÜYÜDÜ", KuyuDelici.AD[a - 1]);
             // Suppressed during a new round and in the first second after load, so setting the
             // starting tool doesn't show a banner. y must be a valid ALETLER index.
-            mo.AletDegisti += (e, y) => { if (!mo.YeniTurda && Time.timeSinceLevelLoad >= 1f) Afis(y > e ? "ALET GELİŞTİ" : "ALET GERİLEDİ", MadenOyun.ALETLER[y].ad.ToUpper(new CultureInfo("tr-TR"))); };
+            mo.AletDegisti += (e, y) => { if (!mo.YeniTurda && Time.timeSinceLevelLoad >= 1f) Afis(y > e ? "ALET GELİŞTİ" : "ALET GERİLEDİ", MadenOyun.ALETLER[y].ad.ToUpper(TR)); };
             if (Olaylar.O != null) Olaylar.O.Bildirim += BildirimEkle;
 
             var kk = KKBaglanti.Ornek;
@@ -269,14 +269,14 @@ namespace MadenKuyusu
             // Dolu/boş, parıltılı enerji çubuğu
             const float serW = 560f, serDy = 18f, bosluk = 5f;
             // (560 − 5 × 25) / 26 ≈ 16.7 units per segment.
-            float ugene = (serW - bosluk * (SEG - 1)) / SEG;
+            float segGen = (serW - bosluk * (SEG - 1)) / SEG;
             RectTransform serit = Kutu(sayacKart, "Serit", new Vector2(.5f, 1), new Vector2(0, -182), new Vector2(serW + 16, serDy + 12), YOL);
             Yuvarla(serit.GetComponent<Image>(), 4f);
             seg = new Image[SEG];
             for (int i = 0; i < SEG; i++)
             {
                 // The 8-unit start is half of the 16 extra units the track gets beyond serW.
-                RectTransform u = Kutu(serit, "S" + i, new Vector2(0, .5f), new Vector2(8f + i * (ugene + bosluk), 0), new Vector2(ugene, serDy), Color.white);
+                RectTransform u = Kutu(serit, "S" + i, new Vector2(0, .5f), new Vector2(8f + i * (segGen + bosluk), 0), new Vector2(segGen, serDy), Color.white);
                 u.pivot = new Vector2(0, .5f);
                 Yuvarla(u.GetComponent<Image>(), 8f);
                 seg[i] = u.GetComponent<Image>();
@@ -426,7 +426,7 @@ namespace MadenKuyusu
             {
                 Resim(b, resim, new Vector2(x, 0), 52, false); x += 58;
                 if (adet > 1) { adetT = Yazi(b, "Adet", "×" + adet, 30, TextAnchor.MiddleLeft, PEMBE, new Vector2(0, .5f), new Vector2(x, 0), new Vector2(90, 60)); x += adetT.preferredWidth + 10; }
-                Text e0 = Yazi(b, "Eylem", "→ " + eylem, 30, TextAnchor.MiddleLeft, ALTIN, new Vector2(0, .5f), new Vector2(x, 0), new Vector2(300, 60)); x += e0.preferredWidth + 18;
+                Text e0 = Yazi(b, "Eylem", "→ " + eylem, 30, TextAnchor.MiddleLeft, ACIK_MAVI, new Vector2(0, .5f), new Vector2(x, 0), new Vector2(300, 60)); x += e0.preferredWidth + 18;
             }
             else { Text e0 = Yazi(b, "Eylem", eylem, 28, TextAnchor.MiddleLeft, GRI, new Vector2(0, .5f), new Vector2(x, 0), new Vector2(200, 60), false); x += e0.preferredWidth + 18; }
             // Card width follows its content but never exceeds 980.
