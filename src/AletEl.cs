@@ -149,18 +149,18 @@ namespace MadenKuyusu
             // shake.
             if (MadenOyun.O.YeniTurda) return;
             // A move to a larger index plays the rising variant.
-            bool yukse = yeni > eski;
+            bool yukseldi = yeni > eski;
             Efektler e = Efektler.O;
             if (e && uc)
             {
-                e.Kivilcim(uc.position, yukse ? 40 : 18,
-                    yukse ? new Color(1f,0.85f,0.4f) : new Color(0.7f,0.75f,0.85f));
-                e.Isik(uc.position, yukse ? new Color(1f,0.8f,0.45f) : new Color(0.6f,0.7f,1f),
-                    yukse ? 6f : 3f, 4f, 0.6f);
+                e.Kivilcim(uc.position, yukseldi ? 40 : 18,
+                    yukseldi ? new Color(1f,0.85f,0.4f) : new Color(0.7f,0.75f,0.85f));
+                e.Isik(uc.position, yukseldi ? new Color(1f,0.8f,0.45f) : new Color(0.6f,0.7f,1f),
+                    yukseldi ? 6f : 3f, 4f, 0.6f);
             }
-            Ses.O?.Cal(yukse ? "buyume" : "demir", yukse ? 0.7f : 0.6f, 2,
-                       yukse ? 1.3f : 0.8f);
-            oyuncu.Sars(yukse ? 0.4f : 0.6f);
+            Ses.O?.Cal(yukseldi ? "buyume" : "demir", yukseldi ? 0.7f : 0.6f, 2,
+                       yukseldi ? 1.3f : 0.8f);
+            oyuncu.Sars(yukseldi ? 0.4f : 0.6f);
         }
 
         // Partikülü kendim kurdum. İçinde kaya parçaları, toprak, kıvılcım
@@ -257,9 +257,8 @@ namespace MadenKuyusu
             // The ray starts 1.5 m above a point 1.1 m ahead and looks 4 m down. On a miss, the
             // tool goes to the player's own height at that point.
             Vector3 yerHedefi = oyuncu.transform.position + oyuncu.transform.forward * 1.1f + Vector3.up * 1.5f;
-            RaycastHit vy;
-            if (Physics.Raycast(yerHedefi, Vector3.down, out vy, 4f))
-                yerHedefi = vy.point;
+            if (Physics.Raycast(yerHedefi, Vector3.down, out RaycastHit vurus, 4f))
+                yerHedefi = vurus.point;
             else
                 yerHedefi = oyuncu.transform.position + oyuncu.transform.forward * 1.1f;
             alet.transform.SetParent(null, true);
@@ -370,12 +369,11 @@ namespace MadenKuyusu
 
         private ParticleSystem.EmitParams Toz(Vector3 p, int a)
         {
-            var e = new ParticleSystem.EmitParams
+            return new ParticleSystem.EmitParams
             {
                 position = p + Random.insideUnitSphere * 0.3f, applyShapeToPosition = true,
-                startColor = (Color32)new Color(0.52f, 0.45f, 0.38f, 0.55f)
+                startColor = new Color(0.52f, 0.45f, 0.38f, 0.55f)
             };
-            return e;
         }
 
         // Kıvılcım, aletin rengiyle HDR parlar.
@@ -383,7 +381,7 @@ namespace MadenKuyusu
         {
             var e = new ParticleSystem.EmitParams { position = p, applyShapeToPosition = true };
             Color c = bilgi.renk; c *= 4f; c.a = 1f;
-            e.startColor = (Color32)c;
+            e.startColor = c;
             kivilcim.Emit(e, n);
         }
 
@@ -422,7 +420,7 @@ namespace MadenKuyusu
                 // over the last 35%, reaching 0 where the hit fires. For example, e=0.825 gives
                 // u=0.75.
                 float u = (e < 0.65f) ? Mathf.SmoothStep(0f, 1f, e / 0.65f) : 1f - Mathf.Pow((e - 0.65f) / 0.35f, 2f);
-                if (!tus) u = Mathf.Lerp(u, 0, 1);
+                if (!tus) u = 0f;
                 rot *= Quaternion.Euler(-55f * u, 6f * u, 0);
                 pos += new Vector3(0f, 0.08f * u, -0.06f * u);
             }
@@ -452,12 +450,11 @@ namespace MadenKuyusu
             Vector3 a = uc.position;
             // With no target, the beam runs to full reach along the view.
             Vector3 b = HedefVar ? HedefNokta : kamera.transform.position + kamera.transform.forward * bilgi.erisim;
-            float s = guc01;
             Color c = bilgi.renk;
             c *= 1.84f; c.a = 1f;
             isin.startColor = c; isin.endColor = c;
             // Width is 0.045·guc with about ±15% flicker.
-            isin.widthMultiplier = (0.03f * 1.5f) * s * (0.85f + 0.3f * Mathf.PerlinNoise(Time.time * 30f, 1f));
+            isin.widthMultiplier = (0.03f * 1.5f) * guc01 * (0.85f + 0.3f * Mathf.PerlinNoise(Time.time * 30f, 1f));
             for (int i = 0; i < isin.positionCount; i++)
             {
                 // 12 points are spaced evenly from the tip (0) to the end (1).
