@@ -146,10 +146,7 @@ namespace MadenKuyusu
                 // Her boru bir metre; üst üste diziliyor.
                 float dolgun = Mathf.Min(1f, yukseklik - i);    // en üstteki kesilmiş olabilir
                 b.position = new Vector3(basXZ.x, basY + i, basXZ.z);
-                b.localScale = new Vector3(1f, 1f, 1f);
-                var z = boruSablon.localScale;
-                z = Vector3.Scale(z, Vector3.one);
-                b.localScale = z;
+                b.localScale = boruSablon.localScale;
                 if (dolgun < 0.999f)
                 {
                     // Dünyanın yukarı yönüne denk gelen yerel eksen kısaltılıyor.
@@ -189,7 +186,7 @@ namespace MadenKuyusu
             {
                 e.Toz(KafaAlt + Vector3.up * 1.5f, 80, KafaYaricap + 1.5f, new Color(.45f, .4f, .35f, .7f));
                 e.Kivilcim(uc.position, 120, new Color(1f, .75f, .35f));
-                e.Isik(uc.position + Vector3.down * 2, new Color(1f, .7f, .35f), 40f * 1f, 30f, 1.2f);
+                e.Isik(uc.position + Vector3.down * 2, new Color(1f, .7f, .35f), 40f, 30f, 1.2f);
             }
             FindFirstObjectByType<OyuncuKontrol>()?.Sars(0.9f);
             Ses.O?.Cal("buyume", 1f, 2, 1f);
