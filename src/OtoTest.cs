@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using UnityEngine;
 
@@ -114,9 +115,9 @@ namespace MadenKuyusu
             // Waiting for the end of the frame captures the fully rendered image.
             yield return new WaitForEndOfFrame();
             // Kare çözünürlüğü ekrandan bağımsız kalsın: yükseklik ~1920 piksel.
-            int cpu = Mathf.Max(1, Mathf.RoundToInt(1920f / Screen.height));
-            ScreenCapture.CaptureScreenshot(Path.Combine(klasor, ad + ".png"), cpu);
-            Yaz("kare " + ad + $" ({Screen.width}x{Screen.height} x{cpu})");
+            int kat = Mathf.Max(1, Mathf.RoundToInt(1920f / Screen.height));
+            ScreenCapture.CaptureScreenshot(Path.Combine(klasor, ad + ".png"), kat);
+            Yaz("kare " + ad + $" ({Screen.width}x{Screen.height} x{kat})");
             yield return null;
         }
 
@@ -355,7 +356,7 @@ namespace MadenKuyusu
         // ---------------------------------------------------------------
 
         /// <summary>Olay dizisini oynatır ve kareleri video için kaydeder.</summary>
-        System.Collections.IEnumerator VideoSenaryo()
+        IEnumerator VideoSenaryo()
         {
             var md = KuyuDelici.O;
             Olaylar.DisOlaylariYoksay = true;
@@ -553,10 +554,10 @@ namespace MadenKuyusu
             foreach (var r in kam.GetComponentsInChildren<Renderer>(true)) r.enabled = false;
 
             // önce hangi cevherler mağarada?
-            var set = System.Linq.Enumerable.ToList(System.Linq.Enumerable.OrderBy(System.Linq.Enumerable.Where(Object.FindObjectsByType<Transform>(FindObjectsSortMode.None), t => t.name.StartsWith("Cevher_Kristal_")), t => t.name));
+            var set = Object.FindObjectsByType<Transform>(FindObjectsSortMode.None).Where(t => t.name.StartsWith("Cevher_Kristal_")).OrderBy(t => t.name).ToList();
             Yaz($"cevher kümeleri (mağara): {set.Count}");
             int ci = 0;
-            foreach (var t in System.Linq.Enumerable.Take(set, 10))
+            foreach (var t in set.Take(10))
             {
                 float k = t.lossyScale.x;
                 var d = -new Vector3(t.position.x, 0, t.position.z).normalized;
@@ -571,9 +572,9 @@ namespace MadenKuyusu
             o.TestKazilan(o.Toplam * 0.72);
             yield return new WaitForSeconds(9f);
             // kazı ilerleyince 4. katmanın cevherleri açığa çıkmalı
-            var acik = System.Linq.Enumerable.ToList(System.Linq.Enumerable.OrderBy(System.Linq.Enumerable.Where(Object.FindObjectsByType<Transform>(FindObjectsSortMode.None), m => m.name.StartsWith("Cevher_K4_")), v => v.name));
+            var acik = Object.FindObjectsByType<Transform>(FindObjectsSortMode.None).Where(m => m.name.StartsWith("Cevher_K4_")).OrderBy(v => v.name).ToList();
             Yaz($"4. katman cevherleri (açık): {acik.Count}");
-            foreach (var t in System.Linq.Enumerable.Take(acik, 2))
+            foreach (var t in acik.Take(2))
             {
                 float k = t.lossyScale.x;
                 var d = -new Vector3(t.position.x, 0, t.position.z).normalized;
@@ -775,11 +776,11 @@ namespace MadenKuyusu
                 // while the object check runs whenever its object is found.
                 if (Time.time - rTani > 0.5f) { rTani = Time.time;
                     if (ArgF("-arayuztani", 0) > 0) { // canlı arayüz metinleri ve üzerindeki etiketler
-                    var by = new System.Text.StringBuilder("arayüz:");
+                    var by = new StringBuilder("arayüz:");
                     foreach (var tx in Object.FindObjectsByType<UnityEngine.UI.Text>(FindObjectsSortMode.None))
                         if (tx.isActiveAndEnabled) by.Append($" [{tx.transform.parent?.name}/{tx.name} <{tx.text}> {tx.color.a:0.0} font {(tx.font ? tx.font.name : "YOK")}]");
                     Yaz(by.ToString() + " ipucu=" + oyuncu.Ipucu);
-                    var cc = new System.Text.StringBuilder("etiketler:");
+                    var cc = new StringBuilder("etiketler:");
                     foreach (var e in Object.FindObjectsByType<IsimEtiketi>(FindObjectsSortMode.None))
                     { var sp = oyuncu.kamera.WorldToScreenPoint(e.transform.position);
                       cc.Append($" [{e.name} ekran({sp.x:0},{sp.y:0},{sp.z:0.0}) hedef {(e.hedef ? e.hedef.name : "YOK")} hedefAktif {(e.hedef ? e.hedef.gameObject.activeInHierarchy : false)} ölçek {e.transform.localScale.x:0.0000}]"); }
