@@ -86,7 +86,7 @@ namespace MadenKuyusu
             };
 
             // Otomasyon oyunu hazır sayılmaz, kuyu ve sayaç o başlamadan çalışır
-            if (OyuncuKontrol.Test.aktif || System.Array.IndexOf(Environment.GetCommandLineArgs(), "-ototest") >= 0)
+            if (OyuncuKontrol.Test.aktif || Array.IndexOf(Environment.GetCommandLineArgs(), "-ototest") >= 0)
             {
                 YayinaHazirim();
             }
@@ -392,7 +392,7 @@ namespace MadenKuyusu
             kart.rectTransform.pivot = new Vector2(0.5f, 0.5f);
             var dk = kart.transform;
 
-            var ustCizgi = GecisResim(dk, "UstCizgi", new Vector2(0.5f, 1f), new Vector2(0, -26), new Vector2(800f, 6f));
+            GecisResim(dk, "UstCizgi", new Vector2(0.5f, 1f), new Vector2(0, -26), new Vector2(800f, 6f));
             var rozetCer = Resim(dk, "Rozet", new Vector2(0.5f, 1f), new Vector2(-356, -62), new Vector2(92f, 92f), Color.white, true, 1.4f);
             rozetCer.gameObject.AddComponent<Mask>().showMaskGraphic = true;
             GecisResim(rozetCer.transform, "Gecis", new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(92f, 92f)).rectTransform.pivot = new Vector2(0.5f, 0.5f);
@@ -434,7 +434,7 @@ namespace MadenKuyusu
             var satB = Satir(dk, ref y, 168f, "Yeni kuyu bekleme süresi", "Kuyu tamamen kazılınca yeniden dolmadan önce", out beklemeT);
             // 10 to 15 whole seconds, matching the "10 sn" and "15 sn" end labels. When no game
             // exists, the slider starts at 12.
-            beklemeS = Cubuk(satB, new Vector2(0, -102f), 760f, 10f, 15f, true,
+            beklemeS = Cubuk(satB, new Vector2(0, -102f), 760f, MadenOyun.BEKLEME_EN_AZ, MadenOyun.BEKLEME_EN_COK, true,
                 MadenOyun.O ? MadenOyun.O.BeklemeSuresi : 12f,
                 v =>
                 {
@@ -631,7 +631,7 @@ namespace MadenKuyusu
             kart.rectTransform.pivot = new Vector2(0.5f, 0.5f);
             var dk = kart.transform;
 
-            var ustCizgi = GecisResim(dk, "UstCizgi", new Vector2(0.5f, 1f), new Vector2(0, -26), new Vector2(800f, 6f));
+            GecisResim(dk, "UstCizgi", new Vector2(0.5f, 1f), new Vector2(0, -26), new Vector2(800f, 6f));
 
             Yazi(dk, "Baslik", "MADEN KUYUSU", 72, TextAnchor.MiddleCenter, Color.white,
                  new Vector2(0.5f, 1f), new Vector2(0, -60f), new Vector2(920f, 84f));
@@ -706,12 +706,11 @@ namespace MadenKuyusu
             // A negative value means no digits were found; only the display is refreshed, which
             // puts the current total back into the field.
             if (t < 0) { DegerleriYaz(); return; }
-            double istenen = t;
             MadenOyun.O.ToplamAyarla(t, true);
             DegerleriYaz();
             tonNotT.color = SOLUK;
-            if (istenen > 1_000_000_000) { tonNotT.text = "En çok 1.000.000.000 ton"; tonNotT.color = PEMBE; }
-            else if (istenen < 10_000) { tonNotT.text = "En az 10.000 ton"; tonNotT.color = PEMBE; }
+            if (t > MadenOyun.TOPLAM_EN_COK) { tonNotT.text = "En çok 1.000.000.000 ton"; tonNotT.color = PEMBE; }
+            else if (t < MadenOyun.TOPLAM_EN_AZ) { tonNotT.text = "En az 10.000 ton"; tonNotT.color = PEMBE; }
             else tonNotT.text = MadenOyun.O.Bitti ? "Kazılan ton bu değeri geçti: kuyu boşaldı sayılır"
                                                   : "Uygulandı: sayaç " + Arayuz.Sayi(MadenOyun.O.Kalan) + " ton gösteriyor";
         }
