@@ -148,11 +148,11 @@ namespace MadenKuyusu
         IEnumerator KostebekAkis(KKKisi k)
         {
             Vector3 oturur = BosNokta();
-            GameObject k2 = Instantiate(kostebekPf, oturur, Quaternion.Euler(0, Random.Range(0, 360f), 0));
-            k2.transform.localScale = Vector3.one * 2.2f;
-            Golge(k2);
-            Anim(k2, 1.6f);
-            IsimEtiketi et = IsimEtiketi.Ekle(k2.transform, k, 1.1f, 1f);
+            GameObject kostebek = Instantiate(kostebekPf, oturur, Quaternion.Euler(0, Random.Range(0, 360f), 0));
+            kostebek.transform.localScale = Vector3.one * 2.2f;
+            Golge(kostebek);
+            Anim(kostebek, 1.6f);
+            IsimEtiketi et = IsimEtiketi.Ekle(kostebek.transform, k, 1.1f, 1f);
             Efektler ef = Efektler.O;
             // toprağın altından çıkması
             for (float t = 0; t < 1; t += Time.deltaTime / 0.9f)
@@ -160,8 +160,8 @@ namespace MadenKuyusu
                 // The floor is re-sampled every frame because digging lowers the fill surface
                 // underneath.
                 float z0 = Zemin(oturur);
-                Gomul(k2.transform, z0 - 0.8f, z0, Mathf.SmoothStep(0, 1, t));
-                if (Random.value < 0.5f) ef?.Toz(k2.transform.position, 2, 0.6f);
+                Gomul(kostebek.transform, z0 - 0.8f, z0, Mathf.SmoothStep(0, 1, t));
+                if (Random.value < 0.5f) ef?.Toz(kostebek.transform.position, 2, 0.6f);
                 yield return null;
             }
             Ses.O?.Cal("kaya", 0.7f, 1, 1f);
@@ -171,7 +171,7 @@ namespace MadenKuyusu
                 sure += Time.deltaTime; cukur += Time.deltaTime;
                 // 450 per second over 20 s → 9000 in all, unless the well closes first.
                 MadenOyun.O.Kaz(KOSTEBEK_HIZ * Time.deltaTime);
-                Vector3 ag = k2.transform.position + k2.transform.forward * 0.5f;
+                Vector3 ag = kostebek.transform.position + kostebek.transform.forward * 0.5f;
                 if (cukur > 0.35f)
                 {
                     cukur = 0; dolgu?.Cukurlas(ag, 0.08f);
@@ -179,21 +179,21 @@ namespace MadenKuyusu
                     ef?.Parcalar(ag, 2, 0.5f, 0.6f);
                     if (Random.value < 0.25f) Ses.O?.Cal("darbe", 0.35f, 0, 1.4f);
                 }
-                Vector3 q = k2.transform.position;
+                Vector3 q = kostebek.transform.position;
                 q.y = Mathf.MoveTowards(q.y, Zemin(q), Time.deltaTime * 3f);
-                k2.transform.position = q;
-                k2.transform.Rotate(0, KAFES_SN * Time.deltaTime, 0);
+                kostebek.transform.position = q;
+                kostebek.transform.Rotate(0, 12f * Time.deltaTime, 0);
                 yield return null;
             }
-            float y0 = k2.transform.position.y;
+            float y0 = kostebek.transform.position.y;
             et.Sondur(0.9f);
             for (float t = 0; t < 1; t += Time.deltaTime / 0.9f)
             {
-                Gomul(k2.transform, y0, y0 - 0.9f, t);
-                if (Random.value < 0.5f) ef?.Toz(k2.transform.position + Vector3.up * 0.3f, 2, 0.6f);
+                Gomul(kostebek.transform, y0, y0 - 0.9f, t);
+                if (Random.value < 0.5f) ef?.Toz(kostebek.transform.position + Vector3.up * 0.3f, 2, 0.6f);
                 yield return null;
             }
-            Destroy(k2);
+            Destroy(kostebek);
         }
 
         // ------------------------------------------------------------ YARDIMCI EKİP
@@ -283,61 +283,61 @@ namespace MadenKuyusu
             }
             else if (Physics.Raycast(yer + Vector3.up * 3f, Vector3.down, out RaycastHit z1, 8f)) yer.y = z1.point.y;
             else yer.y = ben.y;
-            GameObject k3 = Instantiate(keciPf, yer, Quaternion.LookRotation(Duz(ben - yer)));
+            GameObject keci = Instantiate(keciPf, yer, Quaternion.LookRotation(Duz(ben - yer)));
             // modelin alt kenarı zemine otursun diye gerçek pay ölçülür
-            float kAlt = AltPay(k3);
+            float kAlt = AltPay(keci);
             // Lifts the model so its lowest mesh rests on the ground.
-            k3.transform.position += Vector3.up * kAlt;
-            Golge(k3);
-            Anim(k3, 2.6f);
+            keci.transform.position += Vector3.up * kAlt;
+            Golge(keci);
+            Anim(keci, 2.6f);
             // The label offset is reduced by the same kAlt the model was raised.
-            IsimEtiketi et = IsimEtiketi.Ekle(k3.transform, k, 1.7f - kAlt, 1f);
+            IsimEtiketi et = IsimEtiketi.Ekle(keci.transform, k, 1.7f - kAlt, 1f);
             Efektler.O?.Toz(yer, 8, 0.6f);
             float t0 = Time.time;
             // oyuncuya koş
             while (Time.time - t0 < 4f)
             {
-                Vector3 d = Duz(oyuncu.transform.position - k3.transform.position);
+                Vector3 d = Duz(oyuncu.transform.position - keci.transform.position);
                 // The run ends on reaching 1.3 units or after 4 s, whichever comes first.
                 if (d.magnitude < 1.3f) break;
-                k3.transform.rotation = Quaternion.Slerp(k3.transform.rotation, Quaternion.LookRotation(d.normalized), Time.deltaTime * 8f);
-                Vector3 p = k3.transform.position + k3.transform.forward * 6.5f * Time.deltaTime;
+                keci.transform.rotation = Quaternion.Slerp(keci.transform.rotation, Quaternion.LookRotation(d.normalized), Time.deltaTime * 8f);
+                Vector3 p = keci.transform.position + keci.transform.forward * 6.5f * Time.deltaTime;
                 // In the well, height eases at 4 per second to allow climbing onto rocks. Outside,
                 // it snaps to the ray hit or keeps its height if nothing is hit.
-                p.y = kuyuda ? Mathf.MoveTowards(k3.transform.position.y, ZeminUst(p) + kAlt, 4f * Time.deltaTime)
+                p.y = kuyuda ? Mathf.MoveTowards(keci.transform.position.y, ZeminUst(p) + kAlt, 4f * Time.deltaTime)
                              : (Physics.Raycast(p + Vector3.up * 2f, Vector3.down, out RaycastHit z2, 5f) ? z2.point.y + kAlt : p.y);
-                k3.transform.position = p;
+                keci.transform.position = p;
                 if (Random.value < 0.3f) Efektler.O?.Toz(p, 1, 0.3f);
                 yield return null;
             }
             // çarp
-            Vector3 firlat = Duz(oyuncu.transform.position - k3.transform.position).normalized;
+            Vector3 firlat = Duz(oyuncu.transform.position - keci.transform.position).normalized;
             // Knockback of 11 horizontal plus 4.5 up, away from the goat.
             oyuncu.It(firlat * 11f + Vector3.up * 4.5f);
             Ses.O?.Cal("gum", 1f, 1, 0.9f);
             Efektler.O?.Toz(oyuncu.transform.position, 6, 0.5f);
-            k3.transform.rotation = Quaternion.LookRotation(-firlat);
+            keci.transform.rotation = Quaternion.LookRotation(-firlat);
             t0 = Time.time;
             // The label fade matches the 2.4 s retreat.
             et.Sondur(2.4f);
             while (Time.time - t0 < 2.4f)
             {
-                Vector3 p = k3.transform.position + k3.transform.forward * 5f * Time.deltaTime;
-                p.y = kuyuda ? Mathf.MoveTowards(k3.transform.position.y, ZeminUst(p) + kAlt, 4f * Time.deltaTime)
+                Vector3 p = keci.transform.position + keci.transform.forward * 5f * Time.deltaTime;
+                p.y = kuyuda ? Mathf.MoveTowards(keci.transform.position.y, ZeminUst(p) + kAlt, 4f * Time.deltaTime)
                              : (Physics.Raycast(p + Vector3.up * 2f, Vector3.down, out RaycastHit z3, 5f) ? z3.point.y + kAlt : p.y);
                 // kuyunun sınırında döner, dışarı çıkmaz
-                if (kuyuda && Duz(p).magnitude > 5.8f) k3.transform.Rotate(0, 140f * Time.deltaTime, 0);
-                else k3.transform.position = p;
+                if (kuyuda && Duz(p).magnitude > 5.8f) keci.transform.Rotate(0, 140f * Time.deltaTime, 0);
+                else keci.transform.position = p;
                 yield return null;
             }
             // Shrinks to zero over 0.5 s before being destroyed.
             for (float t = 0; t < 1; t += Time.deltaTime / 0.5f)
             {
-                k3.transform.localScale = Vector3.one * (1 - t);
-                Efektler.O?.Toz(k3.transform.position, 1, 0.5f);
+                keci.transform.localScale = Vector3.one * (1 - t);
+                Efektler.O?.Toz(keci.transform.position, 1, 0.5f);
                 yield return null;
             }
-            Destroy(k3);
+            Destroy(keci);
         }
         static Vector3 Duz(Vector3 v) { v.y = 0; return v; }
 
@@ -449,8 +449,8 @@ namespace MadenKuyusu
             Vector3 dus = BosNokta(4.0f);
             GameObject bomba = Instantiate(dinamitPf);
             // Tries a direct child first, then a deep search that also covers inactive children.
-            Transform ikk = bomba.transform.Find("Dinamit_Sandik") ?? FindChild(bomba.transform, "Dinamit_Sandik");
-            if (ikk) ikk.gameObject.SetActive(false);
+            Transform sandik = bomba.transform.Find("Dinamit_Sandik") ?? FindChild(bomba.transform, "Dinamit_Sandik");
+            if (sandik) sandik.gameObject.SetActive(false);
             bomba.transform.localScale = Vector3.one * 2.4f;
             Golge(bomba);
             IsimEtiketi.Ekle(bomba.transform, k, 1.2f, 0.8f);
@@ -518,21 +518,20 @@ namespace MadenKuyusu
             // The floor is sampled once, so the mixer's hover height does not follow later
             // digging.
             float z0 = Zemin(yer);
-            Vector3 U = new Vector3(yer.x, z0 + 12f, yer.z), A = new Vector3(yer.x, z0 + 3.2f, yer.z);
+            Vector3 ust = new Vector3(yer.x, z0 + 12f, yer.z), alt = new Vector3(yer.x, z0 + 3.2f, yer.z);
             for (float t = 0; t < 1; t += Time.deltaTime / 1.6f)
             {
-                p.transform.position = Vector3.Lerp(U, A, Mathf.SmoothStep(0, 1, t));
+                p.transform.position = Vector3.Lerp(ust, alt, Mathf.SmoothStep(0, 1, t));
                 yield return null;
             }
             Ses.O?.Cal("beton", 1f, 1, 1f);
             Efektler ef = Efektler.O;
-            double hedef = BETON_ORAN, akan = 0;
             for (float t = 0; t < 2.2f; t += Time.deltaTime)
             {
                 p.transform.rotation = Quaternion.Euler(Mathf.Sin(t * 9) * 3f, 0, Mathf.Sin(t * 7) * 3f);
                 // The 0.02 refill is spread over 2.2 s in proportion to frame time. It sums to
                 // about 0.02, and the last frame can overshoot slightly.
-                double pay = hedef * Time.deltaTime / 2.2f; akan += pay;
+                double pay = BETON_ORAN * Time.deltaTime / 2.2f;
                 MadenOyun.O.GeriDoldur(pay);
                 Vector3 ag = p.transform.position + Vector3.down * 0.4f;
                 ef?.Toz(Vector3.Lerp(ag, new Vector3(yer.x, Zemin(yer), yer.z), Random.value), 3, 0.25f, new Color(0.58f, 0.57f, 0.55f, 0.85f));
