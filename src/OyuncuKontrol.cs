@@ -162,7 +162,6 @@ namespace MadenKuyusu
             else if (silindirde && (tirman || tirmanisKarari))
             {
                 tirmaniyor = true; dikeyHiz = 0;
-                float im = tirmanma;
                 // Duvarın dışına taşarsa içeri çek.
                 float sarma = yariCap - 5.95f;
                 // This local hides the push field of the same name, so the push field is neither
@@ -171,7 +170,7 @@ namespace MadenKuyusu
                 // unit/s inward, and at most 8 units/s.
                 Vector3 itme = (sarma > 0 ? -duvarYon * Mathf.Min(sarma, 2f) * 4f : Vector3.zero)
                                + transform.right * h.x * 1.2f;   // hafif yatay düzeltme
-                cc.Move((Vector3.up * im + itme) * Time.deltaTime);
+                cc.Move((Vector3.up * tirmanma + itme) * Time.deltaTime);
                 // Above 0.9 the climb hands over to the ledge exit. The target is 7.9 out along
                 // the same wall direction and 0.1 above the current height, so the player ends up
                 // standing beyond the rim.
@@ -225,7 +224,7 @@ namespace MadenKuyusu
             float t = Time.time;
             // Abs(cos) gives two vertical dips per sideways sway, and both are scaled by the walk
             // amount, so a standing player has no bob.
-            Vector3 y = new Vector3(Mathf.Sin(t*8) * 0.025f,
+            Vector3 sallanma = new Vector3(Mathf.Sin(t*8) * 0.025f,
                                     Mathf.Abs(Mathf.Cos(t*8)) * 0.03f, 0) * Yurume01;
             // Squaring the shake makes small values fade out of view faster. A full shake of 1
             // decays at 2.5/s and lasts 0.4 s.
@@ -233,7 +232,7 @@ namespace MadenKuyusu
             Vector3 gurult = new Vector3(Mathf.PerlinNoise(t*14, 0.3f)-0.5f,
                 Mathf.PerlinNoise(0.7f, t*14)-0.5f, 0) * g * 0.08f;
             sarsinti = Mathf.MoveTowards(sarsinti, 0, Time.deltaTime*2.5f);
-            kamera.transform.localPosition = kamTaban + y + gurult;
+            kamera.transform.localPosition = kamTaban + sallanma + gurult;
             kamera.transform.localRotation = Quaternion.Euler(pitch + gurult.y*14, gurult.x*14, 0);
 
             // The hint is cleared before the early return so that no stale text stays when there
@@ -243,19 +242,19 @@ namespace MadenKuyusu
             if (o == null) return;
 
             // Aksiyon ipucu.
-            Vector3 y2 = transform.position;
+            Vector3 konum = transform.position;
             if (El && El.Yerde)
             {
-                if (Yatay(y2, El.YerdekiKonum) < 2.6f) Ipucu = "G   Aleti al";
+                if (Yatay(konum, El.YerdekiKonum) < 2.6f) Ipucu = "G   Aleti al";
                 // Pick-up uses the same 2.6 radius as the hint, so the key works exactly when the
                 // hint is visible.
-                if (gt && Yatay(y2, El.YerdekiKonum) < 2.6f) El.Al();
+                if (gt && Yatay(konum, El.YerdekiKonum) < 2.6f) El.Al();
             }
             else if (El && gt && cc.isGrounded && !Tirmaniyor) El.Birak();
-            float yariCap2 = new Vector2(y2.x, y2.z).magnitude;
+            float yariCap2 = new Vector2(konum.x, konum.z).magnitude;
             // Tırmanma ipucu: yalnız kuyunun derininde ve bakış duvara dönükken.
-            if (Ipucu.Length == 0 && !Tirmaniyor && !KazTusu && y2.y < -2.5f && yariCap2 < 6.5f && yariCap2 > 4f
-                && Vector3.Dot(transform.forward, new Vector3(y2.x, 0, y2.z).normalized) > 0.5f)
+            if (Ipucu.Length == 0 && !Tirmaniyor && !KazTusu && konum.y < -2.5f && yariCap2 < 6.5f && yariCap2 > 4f
+                && Vector3.Dot(transform.forward, new Vector3(konum.x, 0, konum.z).normalized) > 0.5f)
             { Ipucu = "Space   Duvarda tırman"; IpucuSoluk = true; }
         }
 
@@ -368,12 +367,12 @@ namespace MadenKuyusu
         {
             // ── ortam: düz, uzak bir uğultu ve seyrek uzak darbeler ──
             {
-            int n = 44100*8;   // 8 sn
+            int n = HZ*8;   // 8 sn
             float[] v = new float[n];
             float y = 0;                                 // brown-gürültü
             for (int i = 0; i < n; i++) { y = (y + 0.02f * R()) * 0.997f; v[i] = y; }
             // döngü birleşimi: sondaki yarım saniye başa karıştırılır
-            int x = 22050;
+            int x = HZ/2;
             // The first half-second fades from the tail into the original start. After the tail is
             // cut off, the loop point joins sample n-x-1 to a value equal to the old v[n-x].
             for (int i = 0; i < x; i++) { float t = (float)i / x; v[i] = v[i] * t + v[n - x + i] * (1 - t); }
@@ -383,10 +382,10 @@ namespace MadenKuyusu
             {
                 // The start stays at least 1 s before the end, so the 0.2 s burst (8820 samples)
                 // always fits.
-                int s = r.Next(22050, v.Length - 44100); float f0 = 900 + r.Next(0, 900);
-                for (int i = 0; i < 44100 / 5; i++)
+                int s = r.Next(HZ/2, v.Length - HZ); float f0 = 900 + r.Next(0, 900);
+                for (int i = 0; i < HZ / 5; i++)
                 {
-                    float t = i / 44100f;
+                    float t = (float)i / HZ;
                     v[s + i] += 0.05f * Mathf.Sin(2 * Mathf.PI * f0 * t * (1 + t * 2)) * Mathf.Exp(-t * 35);
                 }
             }
@@ -394,11 +393,11 @@ namespace MadenKuyusu
             }
             // ── matkap: testere dişi motor + sürtünme + darbeler ──
             {
-            int n = 88200;
+            int n = HZ*2;
             float[] v = new float[n]; float son = 0;
             for (int i = 0; i < n; i++)
             {
-                float t = i/44100f;
+                float t = (float)i/HZ;
                 float ses = Saw(55*t)*0.6f + Saw(110*t)*0.25f + Mathf.Sin(2*Mathf.PI*27.5f*t)*0.5f;
                 float darbe = Mathf.Pow(Mathf.Max(0, Mathf.Sin(2*Mathf.PI*11f*t)), 24f);
                 son += (R() - son) * 0.08f;   // sürtünme tınısı
@@ -408,12 +407,12 @@ namespace MadenKuyusu
             }
             // ── kirici (alet sesi): 24 Hz darbe + gürültü ──
             {
-            int n = 44100;
+            int n = HZ;
             float[] v = new float[n];
             float g = 0;
             for (int i = 0; i < n; i++)
             {
-                float t = i/44100f;
+                float t = (float)i/HZ;
                 float dar = t * 24f - Mathf.Floor(t * 24f);   // darbe fazı
                 g += (R() - g) * 0.25f;
                 float darbe = Mathf.Exp(-dar*9);
@@ -425,16 +424,16 @@ namespace MadenKuyusu
             {
             int n = 114659;   // ~2.6 sn
             float[] v = new float[n];
-            float y = 0, ortam = 0;
+            float y = 0, kukreme = 0;
             for (int i = 0; i < n; i++)
             {
-                float t = i/44100f;
+                float t = (float)i/HZ;
                 // zarf: 10 ms atak, ardından uzun sönüm
                 float at = (t < 0.01f) ? t/0.01f : Mathf.Exp(-(t - 0.01f)*2.6f);
                 float tg = Mathf.Lerp(0.5f, 0.04f, Mathf.Clamp01(t*2f));
                 y += (R() - y) * tg;
-                ortam += (y - ortam) * 0.2f;   // kükreme
-                v[i] = ((ortam*2.2f + Mathf.Sin(2*Mathf.PI*38f*t*(1-t*0.15f))*Mathf.Exp(-t*3.5f)*0.9f)) * at;
+                kukreme += (y - kukreme) * 0.2f;
+                v[i] = ((kukreme*2.2f + Mathf.Sin(2*Mathf.PI*38f*t*(1-t*0.15f))*Mathf.Exp(-t*3.5f)*0.9f)) * at;
             }
             Klip("patlama", v);
             }
@@ -450,21 +449,21 @@ namespace MadenKuyusu
                 float f0 = 600 + r.Next(0, 2400); float a = 0.3f + (float)r.NextDouble();
                 for (int i = 0; i < 900 && s + i < n; i++)
                 {
-                    float t = i / 44100f;
+                    float t = (float)i / HZ;
                     v[s+i] += a*Mathf.Sin(2*Mathf.PI*f0*t)*Mathf.Exp(-t*160)
                             + 0.3f*a*R()*Mathf.Exp(-t*300);
                 }
             }
-            for (int i=0;i<n;i++) v[i] *= Mathf.Exp(-i/44100f*1.5f);
+            for (int i=0;i<n;i++) v[i] *= Mathf.Exp(-(float)i/HZ*1.5f);
             Klip("kaya", v);
             }
             // ── gum: alçak, kısa vuruş ──
             {
-            int n = 44100*6/10;   // 0.6 sn
+            int n = HZ*6/10;   // 0.6 sn
             float[] v = new float[n]; float gul = 0;
             for (int i=0;i<n;i++)
             {
-                float t = i/44100f;
+                float t = (float)i/HZ;
                 gul += (R() - gul)*0.06f;
                 v[i] = (Mathf.Sin(2*Mathf.PI*70*t*(1-t)) + gul*2)*Mathf.Exp(-t*9);
             }
@@ -472,12 +471,12 @@ namespace MadenKuyusu
             }
             // ── demir: kısmi harmoniklerle metalik çınlama ──
             {
-            int n = 88200;
+            int n = HZ*2;
             float[] v = new float[n];
             float[] kismi = {211f, 347f, 523f, 787f, 1123f, 1667f};
             for (int i=0;i<n;i++)
             {
-                float t = i/44100f;
+                float t = (float)i/HZ;
                 float top = 0;
                 for (int k = 0; k < kismi.Length; k++)
                     top += Mathf.Sin(2*Mathf.PI*kismi[k]*t) * Mathf.Exp(-t*(1.2f + k*0.9f)) / (1f + k*0.4f);
@@ -487,39 +486,39 @@ namespace MadenKuyusu
             }
             // ── anahtar: iki tık + çınlama ──
             {
-            int n = 44100*9/10;   // 0.9 sn
+            int n = HZ*9/10;   // 0.9 sn
             float[] v = new float[n];
             // The second click starts at 6174 samples (0.14 s). Each click runs 1500 samples, so
             // both fit well inside the 39690-sample clip.
-            int[] at = {0, 44100*14/100};
+            int[] at = {0, HZ*14/100};
             foreach (int a in at) for (int i = 0; i < 1500; i++)
             {
-                float t = i/44100f;
+                float t = (float)i/HZ;
                 v[a+i] += R()*Mathf.Exp(-t*240) + Mathf.Sin(2*Mathf.PI*2400*t)*Mathf.Exp(-t*90)*0.5f;
             }
             // ardından çınlama
-            int k = 44100*3/10;
+            int k = HZ*3/10;
             // The ring starts at 13230 samples (0.3 s), after both clicks.
             for (int i = k; i < n; i++)
             {
-                float t = (i-k)/44100f;
+                float t = (float)(i-k)/HZ;
                 v[i] += 0.5f*(Mathf.Sin(2*Mathf.PI*1318*t)+0.5f*Mathf.Sin(2*Mathf.PI*1976*t))*Mathf.Exp(-t*6);
             }
             Klip("anahtar", v);
             }
             {
-            int n = 88200*11/10;   // 2.2 sn
+            int n = HZ*22/10;   // 2.2 sn
             float[] v = new float[n];
             float son = 0;
             for (int i = 0; i < n; i++)
             {
-                float t = i/44100f;
+                float t = (float)i/HZ;
                 // Yavaşça yükselip sönen zarf.
-                float eğri = Mathf.Sin(Mathf.PI * Mathf.Clamp01(t / 2.2f));
+                float egri = Mathf.Sin(Mathf.PI * Mathf.Clamp01(t / 2.2f));
                 float perde = 62f + 8f * Mathf.Sin(2f * Mathf.PI * 3f * t);   // 3 Hz dalgalanma
                 son += (R()-son)*0.1f;   // gürültü
                 v[i] = (Saw(perde*t)*0.7f + Saw(perde*1.51f*t)*0.3f)
-                     * (0.6f + 0.4f*Mathf.Abs(son)*4f) * eğri + son*eğri*0.8f;
+                     * (0.6f + 0.4f*Mathf.Abs(son)*4f) * egri + son*egri*0.8f;
             }
             Klip("golem", v);
             }
@@ -529,10 +528,10 @@ namespace MadenKuyusu
             float son = 0; float faz = 0;
             for (int i=0;i<n;i++)
             {
-                float t = i/44100f;
+                float t = (float)i/HZ;
                 // Phase is accumulated per sample because the frequency ramps from 40 to 130 Hz
                 // over 1.4 s. Multiplying a changing frequency by t would skew the pitch.
-                faz += (40f + 90f*Mathf.Clamp01(t/1.4f))/44100f;
+                faz += (40f + 90f*Mathf.Clamp01(t/1.4f))/HZ;
                 float pencere = Mathf.Clamp01(t/0.3f) * Mathf.Exp(-Mathf.Max(0, t-1.4f)*3);
                 son += (R()-son)*0.5f;
                 float hava = son * Mathf.Exp(-Mathf.Abs(t-0.6f)*4)*0.5f;
@@ -544,13 +543,13 @@ namespace MadenKuyusu
             Klip("buyume", v);
             }
             {
-            int n = 88200*4/10;   // 0.8 sn
+            int n = HZ*8/10;   // 0.8 sn
             float[] v = new float[n];
             float faz = 0;
             for (int i=0;i<n;i++)
             {
-                float t = i/44100f;
-                faz += (70 + t*160)/44100f;
+                float t = (float)i/HZ;
+                faz += (70 + t*160)/HZ;
                 // The half-sine window is zero at both ends of the 0.8 s clip, so it starts and
                 // stops without a click.
                 v[i] = (Saw(faz)*0.6f + Saw(faz*2)*0.2f)*Mathf.Sin(Mathf.PI*t/0.8f);
@@ -559,12 +558,12 @@ namespace MadenKuyusu
             }
             // Beton: ağır, yumuşatılmış gürültü.
             {
-            int n = 44100*22/10;   // 2.2 sn
+            int n = HZ*22/10;   // 2.2 sn
             float[] v = new float[n];
             float y = 0, yumus = 0;
             for (int i = 0; i < n; i++)
             {
-                float t = i/44100f;
+                float t = (float)i/HZ;
                 y += (R() - y) * 0.05f; yumus += (y - yumus) * 0.3f;
                 v[i] = yumus * (0.6f + 0.4f*Mathf.Sin(2*Mathf.PI*5*t)) * Mathf.Sin(Mathf.PI * Mathf.Clamp01(t/2.2f));
             }
@@ -572,12 +571,12 @@ namespace MadenKuyusu
             }
             // Ağ: kararan gürültü + yükselen alçak ton.
             {
-            int n = 44100*12/10;   // 1.2 sn
+            int n = HZ*12/10;   // 1.2 sn
             float[] v = new float[n];
             float y = 0;
             for (int i = 0; i < n; i++)
             {
-                float t = i/44100f;
+                float t = (float)i/HZ;
                 y += (R() - y) * Mathf.Lerp(0.9f, 0.1f, t);
                 v[i] = y * Mathf.Exp(-t*2.5f) + Mathf.Sin(2*Mathf.PI*(90 + 60*t)*t)*0.3f*Mathf.Exp(-t*3);
             }
@@ -585,11 +584,11 @@ namespace MadenKuyusu
             }
             // Eşik çizgisi: ince metalik tık.
             {
-            int n = 44100/4;   // 0.25 sn
+            int n = HZ/4;   // 0.25 sn
             float[] v = new float[n];
             for (int i=0;i<n;i++)
             {
-                float t = i/44100f;
+                float t = (float)i/HZ;
                 v[i] = Mathf.Sin(2*Mathf.PI*880*t)*Mathf.Exp(-t*22)
                      + 0.4f*Mathf.Sin(2*Mathf.PI*1320*t)*Mathf.Exp(-t*30);
             }
@@ -602,7 +601,7 @@ namespace MadenKuyusu
             float y = 0;
             for (int i=0;i<n;i++)
             {
-                float t = i/44100f;
+                float t = (float)i/HZ;
                 y += (R() - y) * 0.35f;
                 v[i] = (y*1.5f + Mathf.Sin(2*Mathf.PI*140*t)*0.6f)*Mathf.Exp(-t*20);
             }
@@ -625,15 +624,15 @@ namespace MadenKuyusu
         {
             if (!IsActive() || vh.currentVertCount == 0) return;
             liste.Clear(); vh.GetUIVertexStream(liste);
-            float en = float.MaxValue, boy = float.MinValue;
-            foreach (UIVertex k in liste) { var v = k; en = Mathf.Min(en, v.position.y); boy = Mathf.Max(boy, v.position.y); }
+            float enAlt = float.MaxValue, enUst = float.MinValue;
+            foreach (UIVertex v in liste) { enAlt = Mathf.Min(enAlt, v.position.y); enUst = Mathf.Max(enUst, v.position.y); }
             // The range is at least 1, so flat or single-height text does not divide by zero.
-            float arali = Mathf.Max(1f, boy - en);
+            float aralik = Mathf.Max(1f, enUst - enAlt);
             for (int k = 0; k < liste.Count; k++)
             {
                 UIVertex v = liste[k];
                 // The lowest vertex gets the bottom colour and the highest gets the top colour.
-                Color c = Color.Lerp(alt, ust, (v.position.y - en) / arali);
+                Color c = Color.Lerp(alt, ust, (v.position.y - enAlt) / aralik);
                 Color mevcut = v.color;
                 // Multiplying keeps the vertex's own tint, so a white vertex takes the gradient
                 // exactly.
